@@ -108,7 +108,7 @@ namespace EPiServer.Business.Commerce.Payment.Genoapay.SDK
             // are sent with the bearer token.
             Client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token.AuthToken);
 
-            return Result.Ok(token);
+            return Result.Success(token);
         }
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace EPiServer.Business.Commerce.Payment.Genoapay.SDK
 
             var contents = await response.Content.ReadAsStringAsync();
 
-            return Result.Ok(JsonConvert.DeserializeObject<PaymentConfiguration>(contents));
+            return Result.Success(JsonConvert.DeserializeObject<PaymentConfiguration>(contents));
         }
 
         /// <summary>
@@ -181,7 +181,7 @@ namespace EPiServer.Business.Commerce.Payment.Genoapay.SDK
                 return Result.Failure<PurchaseResponse>(resultBody);
             }
 
-            return Result.Ok(JsonConvert.DeserializeObject<PurchaseResponse>(resultBody));
+            return Result.Success(JsonConvert.DeserializeObject<PurchaseResponse>(resultBody));
         }
 
         /// <summary>
