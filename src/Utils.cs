@@ -237,9 +237,8 @@ namespace EPiServer.Business.Commerce.Payment.Genoapay.SDK
         public static Guid GetPaymentMethodIdBySystemName(string name)
         {
             var dto = PaymentManager.GetPaymentMethodBySystemName(name, SiteContext.Current.LanguageName);
-            // Takes the first row of the result and returns Guid.Empty when it is not a payment
-            // method row.
-            var paymentMethodRow = dto.PaymentMethod.Rows[0] as PaymentMethodDto.PaymentMethodRow;
+            // Takes the first row of the result and returns Guid.Empty when there is none.
+            var paymentMethodRow = dto.PaymentMethod.FirstOrDefault();
 
             if (paymentMethodRow == null)
             {
@@ -257,7 +256,7 @@ namespace EPiServer.Business.Commerce.Payment.Genoapay.SDK
         {
             var dto = GetGenoapayPaymentMethod();
             // Same as the lookup by name, but fixed to the Genoapay system name.
-            var paymentMethodRow = dto.PaymentMethod.Rows[0] as PaymentMethodDto.PaymentMethodRow;
+            var paymentMethodRow = dto.PaymentMethod.FirstOrDefault();
 
             if (paymentMethodRow == null)
             {

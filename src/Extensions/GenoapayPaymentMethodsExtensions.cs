@@ -79,10 +79,10 @@ namespace EPiServer.Business.Commerce.Payment.Genoapay.SDK.Extensions
                 var cart = orderRepository.LoadCart<ICart>(contactId, Cart.DefaultName);
                 IOrderGroupCalculator calculator = ServiceLocator.Current.GetInstance<EPiServer.Commerce.Order.IOrderGroupCalculator>();
                 // GetTotal returns Money; the decimal cast below keeps only the amount and drops
-                // the currency.
-                var total = cart.GetTotal(calculator);
+                // the currency. A contact with no saved cart has a total of zero.
+                var total = cart == null ? 0m : (decimal)cart.GetTotal(calculator);
 
-                paymentConfiguration = genaoPayService.GetPaymentConfiguration(new PaymentConfigurationOption() { DisplayInModal = true, TotalAmount = (decimal)total });
+                paymentConfiguration = genaoPayService.GetPaymentConfiguration(new PaymentConfigurationOption() { DisplayInModal = true, TotalAmount = total });
             }
             else
             {

@@ -36,9 +36,8 @@ namespace EPiServer.Business.Commerce.Payment.Genoapay.SDK.InitializationModules
 				{
 					genoapay = paymentTable.PaymentMethod.NewPaymentMethodRow();
 					genoapay.PaymentMethodId = Guid.NewGuid();
-					// New rows always get LanguageId "en", whatever language was used for the
-					// lookup above.
-					genoapay.LanguageId = "en";
+					// New rows get the language used for the lookup above, so the next start finds them.
+					genoapay.LanguageId = SiteContext.Current.LanguageName;
 					genoapay.SystemKeyword = "Genoapay";
 					genoapay.Name = "Genoapay";
 					genoapay.IsActive = true;
@@ -61,7 +60,7 @@ namespace EPiServer.Business.Commerce.Payment.Genoapay.SDK.InitializationModules
 				{
 					latitudePay = paymentTable.PaymentMethod.NewPaymentMethodRow();
 					latitudePay.PaymentMethodId = Guid.NewGuid();
-					latitudePay.LanguageId = "en";
+					latitudePay.LanguageId = SiteContext.Current.LanguageName;
 					latitudePay.SystemKeyword = "Latitudepay";
 					latitudePay.Name = "Latitudepay";
 					latitudePay.IsActive = true;

@@ -12,6 +12,7 @@ using EPiServer.Business.Commerce.Payment.Genoapay.SDK.Model;
 using EPiServer.Commerce.Order;
 using EPiServer.ServiceLocation;
 using Mediachase.Commerce;
+using Mediachase.Commerce.Core;
 using Mediachase.Commerce.Customers;
 using Mediachase.Commerce.Orders;
 using Mediachase.Commerce.Orders.Managers;
@@ -35,9 +36,20 @@ namespace Genoapay.Tests
         public void SiteStartRegistersTheServicesAndBothMethodsOnce()
         {
             new PaymentMethodInitializationModule().Initialize(null);
+            SiteContext.Current.LanguageName = "sv";
+            try
+            {
+                new PaymentMethodInitializationModule().Initialize(null);
+                new PaymentMethodInitializationModule().Initialize(null);
+            }
+            finally
+            {
+                SiteContext.Current.LanguageName = "en";
+            }
 
             var rows = PaymentManager.GetPaymentMethods("en").PaymentMethod.Select(r => r.SystemKeyword).OrderBy(k => k);
             Assert.Equal(new[] { "Genoapay", "Latitudepay" }, rows);
+            Assert.Equal(rows, PaymentManager.GetPaymentMethods("sv").PaymentMethod.Select(r => r.SystemKeyword).OrderBy(k => k));
             Assert.IsType<GenoapayCheckoutProcessorImpl>(ServiceLocator.Current.GetInstance<IGenoapayCheckoutProcessor>());
             Assert.Same(ServiceLocator.Current.GetInstance<IGenoapayConfigurationProvider>(), ServiceLocator.Current.GetInstance<IGenoapayConfigurationProvider>());
             Assert.IsType<OrderNumberGeneratorDecorator>(ServiceLocator.Current.GetInstance<IOrderNumberGenerator>());
@@ -119,6 +131,17 @@ namespace Genoapay.Tests
 
             var australia = new MarketImpl(new MarketId("AU"), "AUS").GetPaymentConfiguration(50m, true);
             var forCart = genoapay.GetPaymentConfiguration(true);
+            var contactId = CustomerContext.Current.CurrentContactId;
+            CustomerContext.Current.CurrentContactId = Guid.NewGuid();
+            string withoutCart;
+            try
+            {
+                withoutCart = genoapay.GetPaymentConfiguration(true).Value.Name;
+            }
+            finally
+            {
+                CustomerContext.Current.CurrentContactId = contactId;
+            }
             var byDefault = await GenoapayPaymentService.Create().GetPaymentConfigurationAsync();
 
             Assert.Equal("LatitudePay", australia.Value.Name);
@@ -126,6 +149,7 @@ namespace Genoapay.Tests
             Assert.Equal("Genoapay", forCart.Value.Name);
             Assert.Equal(20m, forCart.Value.MinimumAmount);
             Assert.Equal("Genoapay", byDefault.Value.Name);
+            Assert.Equal("Genoapay", withoutCart);
         }
 
         [Fact]
@@ -157,6 +181,16 @@ namespace Genoapay.Tests
             Assert.Equal(_host.Server.BaseUrl, Utils.GetSettings(new MarketImpl(new MarketId("NZ"), "NZL"))[GenopayConstants.APIBaseUrlParameter]);
             Assert.Equal("Latitudepay", Utils.GetSettings("Latitudepay")[GenopayConstants.PaymentTypeParameter]);
             Assert.Equal(stored.PaymentMethod.First().PaymentMethodId, Utils.GetGenoapayPaymentMethodId());
+            Assert.Equal(Guid.Empty, Utils.GetPaymentMethodIdBySystemName("Unknown"));
+            SiteContext.Current.LanguageName = "fr";
+            try
+            {
+                Assert.Equal(Guid.Empty, Utils.GetGenoapayPaymentMethodId());
+            }
+            finally
+            {
+                SiteContext.Current.LanguageName = "en";
+            }
             Assert.Equal(HostFixture.ClientId, Utils.GetParameterByName(stored, GenopayConstants.ClientIdParameter).Value);
         }
 
