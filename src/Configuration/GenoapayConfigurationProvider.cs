@@ -36,13 +36,13 @@ namespace EPiServer.Business.Commerce.Payment.Genoapay.SDK.Configuration
             _settings = settings ?? GetSettings();
 
             return new GenoapayConfiguration(
-                GetParameterValue("ClientId"),
-                GetParameterValue("ClientSecret"),
-                GetParameterValue("SuccessUrlParameter"),
-                GetParameterValue("FailUrlParameter"),
-                GetParameterValue("CallbackUrlParameter"),
-                GetParameterValue("APIBaseUrlParameter"),
-                GetParameterValue("PaymentTypeParameter"));
+                GetParameterValue(GenopayConstants.ClientIdParameter),
+                GetParameterValue(GenopayConstants.ClientSecretParameter),
+                GetParameterValue(GenopayConstants.SuccessUrlParameter),
+                GetParameterValue(GenopayConstants.FailUrlParameter),
+                GetParameterValue(GenopayConstants.CallbackUrlParameter),
+                GetParameterValue(GenopayConstants.APIBaseUrlParameter),
+                GetParameterValue(GenopayConstants.PaymentTypeParameter));
         }
 
         private IDictionary<string, string> GetSettings()
@@ -85,13 +85,13 @@ namespace EPiServer.Business.Commerce.Payment.Genoapay.SDK.Configuration
             _settings = GetSettings();
 
             return new GenoapayConfiguration(
-                GetParameterValue("ClientId"),
-                GetParameterValue("ClientSecret"),
-                GetParameterValue("SuccessUrlParameter"),
-                GetParameterValue("FailUrlParameter"),
-                GetParameterValue("CallbackUrlParameter"),
-                GetParameterValue("APIBaseUrlParameter"),
-                GetParameterValue("PaymentTypeParameter"));
+                GetParameterValue(GenopayConstants.ClientIdParameter),
+                GetParameterValue(GenopayConstants.ClientSecretParameter),
+                GetParameterValue(GenopayConstants.SuccessUrlParameter),
+                GetParameterValue(GenopayConstants.FailUrlParameter),
+                GetParameterValue(GenopayConstants.CallbackUrlParameter),
+                GetParameterValue(GenopayConstants.APIBaseUrlParameter),
+                GetParameterValue(GenopayConstants.PaymentTypeParameter));
         }
     }
 }

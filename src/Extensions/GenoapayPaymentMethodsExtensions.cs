@@ -37,13 +37,13 @@ namespace EPiServer.Business.Commerce.Payment.Genoapay.SDK.Extensions
             // country list falls through to Genoapay.
             if (market.Countries.Any(x => x.ToLower().Contains("aus")))
             {
-                // These names must equal the SystemKeyword values registered by the initialization
+                // The same constants are the SystemKeyword values registered by the initialization
                 // module.
-                paymentMethodSystemName = "Latitudepay";
+                paymentMethodSystemName = GenopayConstants.LatitudepaySystemName;
             }
             else
             {
-                paymentMethodSystemName = "Genoapay";
+                paymentMethodSystemName = GenopayConstants.GenoapaySystemName;
             }
 
             Result<PaymentConfiguration> paymentConfiguration;

@@ -31,14 +31,14 @@ namespace EPiServer.Business.Commerce.Payment.Genoapay.SDK.InitializationModules
 			{
 				// The match is exact on SystemKeyword, and the extension methods select these same
 				// two keywords by name.
-				var genoapay = paymentTable.PaymentMethod.FirstOrDefault(p => p.SystemKeyword == "Genoapay");
+				var genoapay = paymentTable.PaymentMethod.FirstOrDefault(p => p.SystemKeyword == GenopayConstants.GenoapaySystemName);
 				if (genoapay == null)
 				{
 					genoapay = paymentTable.PaymentMethod.NewPaymentMethodRow();
 					genoapay.PaymentMethodId = Guid.NewGuid();
 					// New rows get the language used for the lookup above, so the next start finds them.
 					genoapay.LanguageId = SiteContext.Current.LanguageName;
-					genoapay.SystemKeyword = "Genoapay";
+					genoapay.SystemKeyword = GenopayConstants.GenoapaySystemName;
 					genoapay.Name = "Genoapay";
 					genoapay.IsActive = true;
 					genoapay.IsDefault = false;
@@ -55,13 +55,13 @@ namespace EPiServer.Business.Commerce.Payment.Genoapay.SDK.InitializationModules
 					PaymentManager.SavePayment(paymentTable);
 				}
 
-				var latitudePay = paymentTable.PaymentMethod.FirstOrDefault(p => p.SystemKeyword == "Latitudepay");
+				var latitudePay = paymentTable.PaymentMethod.FirstOrDefault(p => p.SystemKeyword == GenopayConstants.LatitudepaySystemName);
 				if (latitudePay == null)
 				{
 					latitudePay = paymentTable.PaymentMethod.NewPaymentMethodRow();
 					latitudePay.PaymentMethodId = Guid.NewGuid();
 					latitudePay.LanguageId = SiteContext.Current.LanguageName;
-					latitudePay.SystemKeyword = "Latitudepay";
+					latitudePay.SystemKeyword = GenopayConstants.LatitudepaySystemName;
 					latitudePay.Name = "Latitudepay";
 					latitudePay.IsActive = true;
 					latitudePay.IsDefault = false;
