@@ -81,19 +81,19 @@ namespace EPiServer.Business.Commerce.Payment.Genoapay.SDK
             // passed in for this checkout. The payment type also decides the versioned Accept
             // header that GenoapayPaymentAPI adds to this client.
             Client.BaseAddress = new Uri(_genoapayConfiguration.APIBaseUrl);
-            var paymentManager = new GenoapayPaymentAPI(Client,
-                                                        new Model.Creds
-                                                            {
-                                                                ClientId = _genoapayConfiguration.ClientId,
-                                                                ClientSecret = _genoapayConfiguration.ClientSecret
-                                                            },
-                                                        _genoapayConfiguration.PaymentType);
+            var genoapayPaymentAPI = new GenoapayPaymentAPI(Client,
+                                                            new Model.Creds
+                                                                {
+                                                                    ClientId = _genoapayConfiguration.ClientId,
+                                                                    ClientSecret = _genoapayConfiguration.ClientSecret
+                                                                },
+                                                            _genoapayConfiguration.PaymentType);
 
             _logger.Information("Retrieve Genoapay token");
             // RunSync blocks until the token call ends. On success GetTokenAsync has already put
             // this token into the client's Authorization header, and the assignment below sets the
             // same value.
-            var token = AsyncHelper.RunSync(() => paymentManager.GetTokenAsync());
+            var token = AsyncHelper.RunSync(() => genoapayPaymentAPI.GetTokenAsync());
             if (token.IsFailure)
             {
                 return PaymentProcessingResult.CreateUnsuccessfulResult(token.Error);
@@ -141,7 +141,7 @@ namespace EPiServer.Business.Commerce.Payment.Genoapay.SDK
 
             // The response is logged before the failure check, so failed purchase results are
             // logged as well.
-            var result = AsyncHelper.RunSync(() => paymentManager.CreatePurchaseAsync(purchaseRequest));
+            var result = AsyncHelper.RunSync(() => genoapayPaymentAPI.CreatePurchaseAsync(purchaseRequest));
             if (_logger.IsInformationEnabled())
             {
                 var purchaseInfo = JsonConvert.SerializeObject(result);

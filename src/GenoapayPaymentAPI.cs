@@ -204,9 +204,7 @@ namespace EPiServer.Business.Commerce.Payment.Genoapay.SDK
             {
                 byte[] hashValue = hmacsha256.ComputeHash(stringToSignByteArray);
 
-                var convertedString = BitConverter.ToString(hashValue);
-                var lowerCase = convertedString.Replace("-", "").ToLower();
-                return lowerCase;
+                return BitConverter.ToString(hashValue).Replace("-", "").ToLower();
             }
         }
 
@@ -214,9 +212,9 @@ namespace EPiServer.Business.Commerce.Payment.Genoapay.SDK
         {
             // Example: ClientId "id" with ClientSecret "s" gives the text "id:s", which is then
             // base64-encoded.
-            var plainTextBytes = _creds.ClientId + ":" + _creds.ClientSecret;
+            var plainText = _creds.ClientId + ":" + _creds.ClientSecret;
 
-            return Convert.ToBase64String(Encoding.ASCII.GetBytes(plainTextBytes));
+            return Convert.ToBase64String(Encoding.ASCII.GetBytes(plainText));
         }
 
         /// <summary>

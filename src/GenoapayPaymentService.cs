@@ -195,8 +195,7 @@ namespace EPiServer.Business.Commerce.Payment.Genoapay.SDK
                     _logger.Information($"PaymentConfiguration Info: {info}");
                 }
 
-                var res = await _genoapayPaymentAPI.GetPaymentConfigurationAsync(paymentConfigurationOption);
-                return res;
+                return await _genoapayPaymentAPI.GetPaymentConfigurationAsync(paymentConfigurationOption);
             }
 
             // The configuration request is never sent when sign-in fails; the caller gets the
@@ -229,8 +228,7 @@ namespace EPiServer.Business.Commerce.Payment.Genoapay.SDK
                 }
 
                 // The API's result, success or failure, is returned as is.
-                var response = await _genoapayPaymentAPI.CreatePurchaseAsync(purchaseRequest);
-                return response;
+                return await _genoapayPaymentAPI.CreatePurchaseAsync(purchaseRequest);
 
             }
 

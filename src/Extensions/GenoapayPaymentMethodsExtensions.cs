@@ -68,7 +68,7 @@ namespace EPiServer.Business.Commerce.Payment.Genoapay.SDK.Extensions
         public static Result<PaymentConfiguration> GetPaymentConfiguration(this BasePaymentMethod basePaymentMethod, bool displayInModel)
         {
             // The service comes from the method itself, so no country check is made here.
-            GenoapayPaymentService genaoPayService = GenoapayPaymentService.Create(basePaymentMethod);
+            GenoapayPaymentService genoapayService = GenoapayPaymentService.Create(basePaymentMethod);
             Result<PaymentConfiguration> paymentConfiguration;
             if (displayInModel)
             {
@@ -82,11 +82,11 @@ namespace EPiServer.Business.Commerce.Payment.Genoapay.SDK.Extensions
                 // the currency. A contact with no saved cart has a total of zero.
                 var total = cart == null ? 0m : (decimal)cart.GetTotal(calculator);
 
-                paymentConfiguration = genaoPayService.GetPaymentConfiguration(new PaymentConfigurationOption() { DisplayInModal = true, TotalAmount = total });
+                paymentConfiguration = genoapayService.GetPaymentConfiguration(new PaymentConfigurationOption() { DisplayInModal = true, TotalAmount = total });
             }
             else
             {
-                paymentConfiguration = genaoPayService.GetPaymentConfiguration();
+                paymentConfiguration = genoapayService.GetPaymentConfiguration();
             }
 
             return paymentConfiguration;
@@ -98,16 +98,16 @@ namespace EPiServer.Business.Commerce.Payment.Genoapay.SDK.Extensions
         public static Result<PaymentConfiguration> GetPaymentConfiguration(this BasePaymentMethod basePaymentMethod, decimal total, bool displayInModel)
         {
             // Same as the overload above, but the caller supplies the total, so no cart is loaded.
-            GenoapayPaymentService genaoPayService = GenoapayPaymentService.Create(basePaymentMethod);
+            GenoapayPaymentService genoapayService = GenoapayPaymentService.Create(basePaymentMethod);
             Result<PaymentConfiguration> paymentConfiguration;
             if (displayInModel)
             {
-                paymentConfiguration = genaoPayService.GetPaymentConfiguration(new PaymentConfigurationOption() { DisplayInModal = true, TotalAmount = total });
+                paymentConfiguration = genoapayService.GetPaymentConfiguration(new PaymentConfigurationOption() { DisplayInModal = true, TotalAmount = total });
                 return paymentConfiguration;
             }
 
             // Reached only when displayInModel is false, so total goes unused.
-            paymentConfiguration = genaoPayService.GetPaymentConfiguration();
+            paymentConfiguration = genoapayService.GetPaymentConfiguration();
             return paymentConfiguration;
         }
     }
